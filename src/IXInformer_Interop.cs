@@ -24,6 +24,10 @@ namespace IXInformer
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(4)]
 		public virtual extern void OnAfterCommand([In] int lCommandID, [In, MarshalAs(UnmanagedType.IDispatch)] object pApplication, [In] int lParam);
+		public virtual extern event INotification_BeforeEventEventHandler BeforeEvent;
+		public virtual extern event INotification_AfterEventEventHandler AfterEvent;
+		public virtual extern event INotification_BeforeCommandEventHandler BeforeCommand;
+		public virtual extern event INotification_AfterCommandEventHandler AfterCommand;
 	}
 	/// <summary>
 	/// These delegates are not exposed to COM. They exist only so managed code can attach handlers
