@@ -56,8 +56,9 @@ namespace IXInformer.Stubs
 
 		private delegate int SinkCall(INotification sink, object pApplication);
 
-		// The delegates behind the function pointers; they must live as long as the tables do.
-		private readonly List<Delegate> m_aMethods = new List<Delegate>();
+		// The delegates behind the function pointers. The tables are never freed, and a caller may
+		// keep only the Notify object, so the delegates (and through them each host) stay for good.
+		private static readonly List<Delegate> Methods = new List<Delegate>();
 
 		private readonly SortedDictionary<int, INotification> m_aSinks = new SortedDictionary<int, INotification>();
 
@@ -121,7 +122,10 @@ namespace IXInformer.Stubs
 			IntPtr pTable = Marshal.AllocHGlobal(IntPtr.Size * methods.Length);
 			for (int i = 0; i < methods.Length; i++)
 			{
-				this.m_aMethods.Add(methods[i]);
+				lock (Methods)
+				{
+					Methods.Add(methods[i]);
+				}
 				Marshal.WriteIntPtr(pTable, i * IntPtr.Size, Marshal.GetFunctionPointerForDelegate(methods[i]));
 			}
 			IntPtr pInterface = Marshal.AllocHGlobal(IntPtr.Size);
