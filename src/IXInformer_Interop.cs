@@ -163,7 +163,7 @@ namespace IXInformer
 			Monitor.Enter(this);
 			try
 			{
-				int count = this.m_aEventSinkHelpers.Count;
+				int count = (this.m_aEventSinkHelpers != null) ? this.m_aEventSinkHelpers.Count : 0;
 				int i = 0;
 				if (i < count)
 				{
@@ -231,7 +231,7 @@ namespace IXInformer
 			Monitor.Enter(this);
 			try
 			{
-				int count = this.m_aEventSinkHelpers.Count;
+				int count = (this.m_aEventSinkHelpers != null) ? this.m_aEventSinkHelpers.Count : 0;
 				int i = 0;
 				if (i < count)
 				{
@@ -292,7 +292,7 @@ namespace IXInformer
 			Monitor.Enter(this);
 			try
 			{
-				int count = this.m_aEventSinkHelpers.Count;
+				int count = (this.m_aEventSinkHelpers != null) ? this.m_aEventSinkHelpers.Count : 0;
 				int i = 0;
 				if (i < count)
 				{
@@ -353,7 +353,7 @@ namespace IXInformer
 			Monitor.Enter(this);
 			try
 			{
-				int count = this.m_aEventSinkHelpers.Count;
+				int count = (this.m_aEventSinkHelpers != null) ? this.m_aEventSinkHelpers.Count : 0;
 				int i = 0;
 				if (i < count)
 				{

@@ -98,6 +98,11 @@ namespace IXInformer.Tests
 			events.BeforeEvent -= this.OnBeforeEvent;
 			events.AfterCommand -= this.OnAfterCommand;
 			Assert.Equal(new[] { "actions 0 0" }, this.RaiseAll());
+			// With every sink detached there is no list, and a remove does nothing.
+			events.BeforeEvent -= this.OnBeforeEvent;
+			events.AfterEvent -= this.OnAfterEvent;
+			events.BeforeCommand -= this.OnBeforeCommand;
+			events.AfterCommand -= this.OnAfterCommand;
 			events.BeforeCommand += this.OnBeforeCommand;
 			Assert.Equal(new[] { "BeforeCommand 3 30", "actions 0 6" }, this.RaiseAll());
 		}
