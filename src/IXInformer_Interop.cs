@@ -120,7 +120,7 @@ namespace IXInformer
 		private void Init()
 		{
 			UCOMIConnectionPoint uCOMIConnectionPoint = null;
-			Guid riid = new Guid(573465026u, 51716, 4561, 152, 138, 68, 69, 83, 84, 0, 1);
+			Guid riid = typeof(INotification).GUID;
 			// The connection point container looks up the host's connection point by this
 			// interface id, and the result becomes the source that every sink advises on.
 			this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out uCOMIConnectionPoint);
