@@ -119,12 +119,10 @@ namespace IXInformer
 
 		private void Init()
 		{
-			UCOMIConnectionPoint uCOMIConnectionPoint = null;
 			Guid riid = typeof(INotification).GUID;
 			// The connection point container looks up the host's connection point by this
 			// interface id, and the result becomes the source that every sink advises on.
-			this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out uCOMIConnectionPoint);
-			this.m_ConnectionPoint = uCOMIConnectionPoint;
+			this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out this.m_ConnectionPoint);
 			this.m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 
@@ -142,13 +140,10 @@ namespace IXInformer
 					this.Init();
 				}
 				INotification_SinkHelper iNotification_SinkHelper = new INotification_SinkHelper();
-				int dwCookie = 0;
 				// Advise runs before the sink is stored, so if the host refuses the connection and
-				// Advise throws, the list never holds a sink without a valid cookie.
-				this.m_ConnectionPoint.Advise(iNotification_SinkHelper, out dwCookie);
-				// The cookie is the only key Unadvise accepts, so it must be kept on the sink that
-				// was advised.
-				iNotification_SinkHelper.m_dwCookie = dwCookie;
+				// Advise throws, the list never holds a sink without a valid cookie. The cookie is the
+				// only key Unadvise accepts, so Advise writes it straight onto the sink it advised.
+				this.m_ConnectionPoint.Advise(iNotification_SinkHelper, out iNotification_SinkHelper.m_dwCookie);
 				iNotification_SinkHelper.m_AfterCommandDelegate = handler;
 				this.m_aEventSinkHelpers.Add(iNotification_SinkHelper);
 			}
@@ -214,9 +209,7 @@ namespace IXInformer
 					this.Init();
 				}
 				INotification_SinkHelper iNotification_SinkHelper = new INotification_SinkHelper();
-				int dwCookie = 0;
-				this.m_ConnectionPoint.Advise(iNotification_SinkHelper, out dwCookie);
-				iNotification_SinkHelper.m_dwCookie = dwCookie;
+				this.m_ConnectionPoint.Advise(iNotification_SinkHelper, out iNotification_SinkHelper.m_dwCookie);
 				iNotification_SinkHelper.m_BeforeCommandDelegate = handler;
 				this.m_aEventSinkHelpers.Add(iNotification_SinkHelper);
 			}
@@ -275,9 +268,7 @@ namespace IXInformer
 					this.Init();
 				}
 				INotification_SinkHelper iNotification_SinkHelper = new INotification_SinkHelper();
-				int dwCookie = 0;
-				this.m_ConnectionPoint.Advise(iNotification_SinkHelper, out dwCookie);
-				iNotification_SinkHelper.m_dwCookie = dwCookie;
+				this.m_ConnectionPoint.Advise(iNotification_SinkHelper, out iNotification_SinkHelper.m_dwCookie);
 				iNotification_SinkHelper.m_AfterEventDelegate = handler;
 				this.m_aEventSinkHelpers.Add(iNotification_SinkHelper);
 			}
@@ -336,9 +327,7 @@ namespace IXInformer
 					this.Init();
 				}
 				INotification_SinkHelper iNotification_SinkHelper = new INotification_SinkHelper();
-				int dwCookie = 0;
-				this.m_ConnectionPoint.Advise(iNotification_SinkHelper, out dwCookie);
-				iNotification_SinkHelper.m_dwCookie = dwCookie;
+				this.m_ConnectionPoint.Advise(iNotification_SinkHelper, out iNotification_SinkHelper.m_dwCookie);
 				iNotification_SinkHelper.m_BeforeEventDelegate = handler;
 				this.m_aEventSinkHelpers.Add(iNotification_SinkHelper);
 			}
